@@ -1,0 +1,303 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace TileMatch.Tests
+{
+    /// <summary>
+    /// Plays the real Game1 under Xvfb, one game update per RunOneFrame. The keys that
+    /// Keyboard.GetState reports are set through MonoGame's internal Keyboard.SetKeys, and a known
+    /// board is set through the Level's tiles.
+    /// </summary>
+    public class GameTests
+    {
+        const BindingFlags MEMBERS = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        static T Get<T>(object _owner, string _name)
+        {
+            return (T)_owner.GetType().GetField(_name, MEMBERS).GetValue(_owner);
+        }
+
+        static void Set(object _owner, string _name, object _value)
+        {
+            _owner.GetType().GetField(_name, MEMBERS).SetValue(_owner, _value);
+        }
+
+        static void Hold(params Keys[] _keys)
+        {
+            typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(_keys) });
+        }
+
+        static void Step(Game1 _game, int _frames)
+        {
+            for (int i = 0; i < _frames; i++)
+            {
+                _game.RunOneFrame();
+            }
+        }
+
+        // Holds the keys for one update, then releases them until the repeat delay has run out.
+        static void Press(Game1 _game, params Keys[] _keys)
+        {
+            Hold(_keys);
+            Step(_game, 1);
+            Hold();
+            Step(_game, 6);
+        }
+
+        static GlobalData.GameMode Mode(Game1 _game)
+        {
+            return Get<GlobalData.GameMode>(_game, "m_gameMode");
+        }
+
+        // Steps until the game reaches the mode, at most _maxFrames updates; returns the updates taken.
+        static int StepUntil(Game1 _game, GlobalData.GameMode _mode, int _maxFrames)
+        {
+            int frames = 0;
+
+            while (Mode(_game) != _mode && frames < _maxFrames)
+            {
+                _game.RunOneFrame();
+                frames++;
+            }
+
+            Assert.Equal(_mode, Mode(_game));
+            return frames;
+        }
+
+        // The first frame runs Initialize and LoadContent, which load every asset.
+        static Game1 OpenGame()
+        {
+            Game1 game = new Game1();
+            game.IsFixedTimeStep = false;
+            game.RunOneFrame();
+            return game;
+        }
+
+        static void EnterGame(Game1 _game)
+        {
+            Hold(Keys.Enter);
+            StepUntil(_game, GlobalData.GameMode.GM_MAIN_GAME, 30);
+            Hold();
+        }
+
+        static Game1 StartGame()
+        {
+            Game1 game = OpenGame();
+            EnterGame(game);
+            return game;
+        }
+
+        // Empties the board and fills its bottom rows from the strings, top row first: a digit is a
+        // colour, a dot an empty cell. The drop countdown starts again.
+        static Tile[] SetBoard(Level _level, params string[] _rows)
+        {
+            Tile[] tiles = Get<Tile[]>(_level, "m_tiles");
+            int first = tiles.Length - _rows.Length * GlobalData.s_width;
+
+            for (int i = 0; i < tiles.Length; i++)
+            {
+                tiles[i].Reinitialise();
+
+                if (i >= first && _rows[(i - first) / GlobalData.s_width][(i - first) % GlobalData.s_width] != '.')
+                {
+                    tiles[i].SetTextureReference(_rows[(i - first) / GlobalData.s_width][(i - first) % GlobalData.s_width] - '0');
+                }
+            }
+
+            Set(_level, "m_updateCounter", 0);
+            return tiles;
+        }
+
+        // The board that a game starts with: the bottom three rows random colours, the rest empty.
+        static void AssertNewBoard(Level _level)
+        {
+            Tile[] tiles = Get<Tile[]>(_level, "m_tiles");
+
+            for (int i = 0; i < tiles.Length; i++)
+            {
+                bool filled = i >= tiles.Length - 3 * GlobalData.s_width;
+                Assert.InRange(tiles[i].GetTextureReference(), filled ? 0 : -1, filled ? GlobalData.NUM_COLOURS - 1 : -1);
+            }
+        }
+
+        // The cell index and the drawn position of the cursor agree.
+        static void AssertCursor(Player _player, int _index)
+        {
+            Assert.Equal(_index, Get<int>(_player, "m_positionRef"));
+            Assert.Equal(GlobalData.HORIZONTAL_OFFSET + _index % GlobalData.s_width * GlobalData.SPRITE_SIZE, Get<int>(_player, "m_x"));
+            Assert.Equal(GlobalData.VERTICAL_OFFSET + _index / GlobalData.s_width * GlobalData.SPRITE_SIZE, Get<int>(_player, "m_y"));
+        }
+
+        [Fact]
+        public void StartOpensTheWindowOnTheTitleScreenWithEveryAssetLoaded()
+        {
+            using (Game1 game = OpenGame())
+            {
+                Assert.Equal(GlobalData.GameMode.GM_MAIN_MENU, Mode(game));
+                Assert.Equal(600, game.GraphicsDevice.PresentationParameters.BackBufferWidth);
+                Assert.Equal(400, game.GraphicsDevice.PresentationParameters.BackBufferHeight);
+            }
+        }
+
+        [Fact]
+        public void EnterFadesFromTheTitleIntoANewGame()
+        {
+            using (Game1 game = OpenGame())
+            {
+                Hold(Keys.Enter);
+                Assert.InRange(StepUntil(game, GlobalData.GameMode.GM_MAIN_GAME, 30), 20, 22);
+
+                Player player = Get<Player>(game, "m_player");
+                Level level = Get<Level>(game, "m_level");
+                AssertNewBoard(level);
+                Assert.Equal(0, player.GetScore());
+                Assert.Equal(1, player.GetLevel());
+                Assert.Equal(0, Get<int>(level, "m_updateCounter"));
+                Assert.Equal(120, Get<int>(level, "m_updateFrames"));
+            }
+        }
+
+        [Fact]
+        public void ArrowKeysStepTheCursorRepeatEverySixUpdatesAndStopAtTheEdges()
+        {
+            using (Game1 game = StartGame())
+            {
+                Player player = Get<Player>(game, "m_player");
+
+                Hold(Keys.Right);
+                Step(game, 6);
+                AssertCursor(player, 106);
+                Step(game, 1);
+                AssertCursor(player, 107);
+                Step(game, 30);
+                AssertCursor(player, 109);
+
+                Hold(Keys.Down);
+                Step(game, 30);
+                AssertCursor(player, 119);
+
+                Hold(Keys.Left, Keys.Up);
+                Step(game, 120);
+                AssertCursor(player, 0);
+            }
+        }
+
+        [Fact]
+        public void ASelectsSwapsWithTheCellBesideAndDCancels()
+        {
+            using (Game1 game = StartGame())
+            {
+                Player player = Get<Player>(game, "m_player");
+                Tile[] tiles = SetBoard(Get<Level>(game, "m_level"),
+                    "123450.234",
+                    "0123450123");
+
+                // The cursor starts on cell 105; moving right with it selected stops beside it.
+                Press(game, Keys.A);
+                Assert.Equal(105, Get<int>(player, "m_triggerRef"));
+                Press(game, Keys.Right);
+                Press(game, Keys.Right);
+                AssertCursor(player, 106);
+
+                // Into an empty cell beside: the tile moves and its old cell fades out.
+                Press(game, Keys.A);
+                Assert.Equal(0, tiles[106].GetTextureReference());
+                Assert.True(tiles[105].IsBeingRemoved());
+                Assert.Equal(-1, Get<int>(player, "m_triggerRef"));
+
+                Press(game, Keys.A);
+                Press(game, Keys.Right);
+                Press(game, Keys.A);
+                Assert.Equal(2, tiles[106].GetTextureReference());
+                Assert.Equal(0, tiles[107].GetTextureReference());
+
+                Press(game, Keys.A);
+                Press(game, Keys.D);
+                Assert.Equal(-1, Get<int>(player, "m_triggerRef"));
+
+                // A tile is not pushed up into the empty cell above it.
+                Press(game, Keys.A);
+                Press(game, Keys.Up);
+                AssertCursor(player, 97);
+                Press(game, Keys.A);
+                Assert.Equal(-1, tiles[97].GetTextureReference());
+                Assert.Equal(0, tiles[107].GetTextureReference());
+
+                // A selected cell that empties drops the selection.
+                Press(game, Keys.Down);
+                Press(game, Keys.A);
+                Assert.Equal(107, Get<int>(player, "m_triggerRef"));
+                tiles[107].Reinitialise();
+                Step(game, 1);
+                Assert.Equal(-1, Get<int>(player, "m_triggerRef"));
+            }
+        }
+
+        [Fact]
+        public void SpaceDropsATileIntoAFreeTopRowColumnAndRestartsTheTimer()
+        {
+            using (Game1 game = StartGame())
+            {
+                Level level = Get<Level>(game, "m_level");
+                Tile[] tiles = SetBoard(level, "0123450123");
+                Step(game, 30);
+
+                // Falling tiles fill every top-row cell but the last; falling, they don't end the game.
+                for (int i = 0; i < GlobalData.s_width - 1; i++)
+                {
+                    tiles[i].SetTextureReference(i % 2);
+                }
+
+                Hold(Keys.Space);
+                Step(game, 1);
+                Assert.NotEqual(-1, tiles[9].GetTextureReference());
+                Assert.True(tiles[9].IsFalling());
+                Assert.Equal(0, Get<int>(level, "m_updateCounter"));
+                Assert.Equal(GlobalData.GameMode.GM_MAIN_GAME, Mode(game));
+
+                // A held Space drops no second tile.
+                Step(game, 10);
+                Assert.Equal(10, Get<int>(level, "m_updateCounter"));
+            }
+        }
+
+        [Fact]
+        public void AGroupOfFourFadesScoresAndLetsTheTileAboveFall()
+        {
+            using (Game1 game = StartGame())
+            {
+                Player player = Get<Player>(game, "m_player");
+                Level level = Get<Level>(game, "m_level");
+                Tile[] tiles = SetBoard(level,
+                    "3.......00",
+                    "0000111232");
+
+                // Cells 109 and 110 follow each other in the array but not on the board.
+                Step(game, 1);
+                Assert.Equal(400, player.GetScore());
+                Assert.Equal(1, player.GetLevel());
+                Assert.True(tiles[110].IsBeingRemoved() && tiles[113].IsBeingRemoved());
+                Assert.False(tiles[114].IsBeingRemoved() || tiles[109].IsBeingRemoved());
+                Assert.Equal(0, Get<int>(level, "m_scoreReference"));
+                Assert.InRange(Get<int>(level, "m_scoreX"), tiles[110].GetX(), tiles[113].GetX());
+                Assert.Equal(tiles[110].GetY(), Get<int>(level, "m_scoreY"));
+
+                Step(game, 40);
+                Assert.Equal(3, tiles[110].GetTextureReference());
+                Assert.Equal(-1, tiles[100].GetTextureReference());
+                Assert.Equal(-1, tiles[113].GetTextureReference());
+                Assert.Equal(tiles[110].GetY() - 40, Get<int>(level, "m_scoreY"));
+
+                // Ten or more: 3500 and 100 for each tile past nine; the popup caps at 12plus.
+                SetBoard(level,
+                    "0000......",
+                    "0000000000");
+                Step(game, 1);
+                Assert.Equal(400 + 4000, player.GetScore());
+                Assert.Equal(9, Get<int>(level, "m_scoreReference"));
+            }
+        }
+    }
+}
