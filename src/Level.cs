@@ -190,9 +190,9 @@ namespace TileMatch
 
             m_updateCounter++;
 
-            // Uses equality, not >=. If SpeedUp lowers m_updateFrames below a counter that has
-            // already passed it, the counter keeps climbing and no tile spawns on that cycle.
-            if (m_updateCounter == m_updateFrames)
+            // Uses >=, not equality, so a counter that SpeedUp has left above the new, shorter
+            // interval still spawns a tile and starts again.
+            if (m_updateCounter >= m_updateFrames)
             {
                 Random rnd = new Random();
 

@@ -110,6 +110,11 @@ namespace TileMatch.Tests
             return tiles;
         }
 
+        static int FirstFilled(Tile[] _tiles)
+        {
+            return System.Array.FindIndex(_tiles, _tile => _tile.GetTextureReference() != -1);
+        }
+
         // The board that a game starts with: the bottom three rows random colours, the rest empty.
         static void AssertNewBoard(Level _level)
         {
@@ -260,6 +265,45 @@ namespace TileMatch.Tests
                 // A held Space drops no second tile.
                 Step(game, 10);
                 Assert.Equal(10, Get<int>(level, "m_updateCounter"));
+            }
+        }
+
+        [Fact]
+        public void ATileDropsEachIntervalAndFallsUntilItRests()
+        {
+            using (Game1 game = StartGame())
+            {
+                Player player = Get<Player>(game, "m_player");
+                Level level = Get<Level>(game, "m_level");
+                Tile[] tiles = SetBoard(level, "0123450123");
+
+                Step(game, 120);
+                int dropped = FirstFilled(tiles);
+                Assert.InRange(dropped, 0, GlobalData.s_width - 1);
+                Step(game, 1);
+                Assert.Equal(GlobalData.VERTICAL_OFFSET + 4, tiles[dropped].GetY());
+
+                Step(game, 100);
+                Tile rested = tiles[dropped + 10 * GlobalData.s_width];
+                Assert.NotEqual(-1, rested.GetTextureReference());
+                Assert.False(rested.IsFalling());
+                Assert.Equal(GlobalData.VERTICAL_OFFSET + 10 * GlobalData.SPRITE_SIZE, rested.GetY());
+
+                // Five removed raise the level after this update's count has passed the new interval.
+                tiles = SetBoard(level, "0000012345");
+                Set(level, "m_updateCounter", 114);
+                Step(game, 1);
+                Assert.Equal(2, player.GetLevel());
+                Assert.Equal(110, Get<int>(level, "m_updateFrames"));
+                Step(game, 1);
+                Assert.Equal(0, Get<int>(level, "m_updateCounter"));
+                Assert.InRange(FirstFilled(tiles), 0, GlobalData.s_width - 1);
+
+                for (int i = 0; i < 20; i++)
+                {
+                    level.SpeedUp();
+                }
+                Assert.Equal(10, Get<int>(level, "m_updateFrames"));
             }
         }
 
