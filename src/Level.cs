@@ -324,16 +324,16 @@ namespace TileMatch
                     {
                         returnRef = 8;
 
-                        // Uses > m_width, so tile index m_width itself never compares with index 0
-                        // above it.
-                        if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                        // Uses >= m_width, so every tile below the top row, index m_width too,
+                        // compares with the tile above it.
+                        if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                         {
                             returnRef = 15;
                         }
                     }
                     else
                     {
-                        if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                        if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                         {
                             returnRef = 5;
                         }
@@ -345,14 +345,14 @@ namespace TileMatch
                     {
                         returnRef = 13;
 
-                        if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                        if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                         {
                             returnRef = 6;
                         }
                     }
                     else
                     {
-                        if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                        if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                         {
                             returnRef = 10;
                         }
@@ -365,7 +365,7 @@ namespace TileMatch
                 {
                     returnRef = 3;
 
-                    if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                    if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                     {
                         returnRef = 11;
 
@@ -384,7 +384,7 @@ namespace TileMatch
                 }
                 else
                 {
-                    if ((_tile > m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
+                    if ((_tile >= m_width) && (m_tiles[_tile - m_width].GetTextureReference() == m_tiles[_tile].GetTextureReference()))
                     {
                         returnRef = 2;
 

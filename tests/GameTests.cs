@@ -343,5 +343,30 @@ namespace TileMatch.Tests
                 Assert.Equal(9, Get<int>(level, "m_scoreReference"));
             }
         }
+
+        [Fact]
+        public void EachTileTakesTheShapeOfItsSameColourNeighbours()
+        {
+            Level level = new Level();
+            SetBoard(level,
+                "0.........",
+                "0.........",
+                "..........",
+                "..........",
+                ".....1....",
+                "....111...",
+                ".....1....",
+                "..........",
+                "..........",
+                "..........",
+                "..........",
+                "..........");
+            MethodInfo shape = typeof(Level).GetMethod("CalculateSurroundingTiles", MEMBERS);
+
+            // 15 draws white_middle, 4 white_down and 2 white_up.
+            Assert.Equal(15, shape.Invoke(level, new object[] { 55 }));
+            Assert.Equal(4, shape.Invoke(level, new object[] { 0 }));
+            Assert.Equal(2, shape.Invoke(level, new object[] { GlobalData.s_width }));
+        }
     }
 }
