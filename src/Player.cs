@@ -152,7 +152,8 @@ namespace TileMatch
                         }
                     }
                 }
-                if ( Keyboard.GetState().IsKeyDown( Keys.Right ) )
+                // The pad's left stick pushed right moves the cursor as the Right key does.
+                if ( Keyboard.GetState().IsKeyDown( Keys.Right ) || GamePad.GetState( PlayerIndex.One ).ThumbSticks.Left.X > 0 )
                 {
                     // Blocks moving right past column 9.
                     if ( m_positionRef % 10 < 9 )
@@ -366,14 +367,6 @@ namespace TileMatch
                 /*Gamepad actions*/
                 if ( GamePad.GetState( PlayerIndex.One ).IsButtonDown( Buttons.A ) )
                 {
-                }
-
-                // The stick only changes the pixel x, not m_positionRef, so the drawn cursor and
-                // its grid index stop matching.
-                if ( GamePad.GetState( PlayerIndex.One ).ThumbSticks.Left.X > 0 )
-                {
-                    m_x += GlobalData.SPRITE_SIZE;
-                    m_updateCounter = m_updateDelay;
                 }
             }
         }
