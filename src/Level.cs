@@ -172,6 +172,11 @@ namespace TileMatch
                 
                 index++;
             }
+
+            // A new game starts with the first interval and a full countdown.
+            m_updateFrames = 120;
+
+            m_updateCounter = 0;
         }
 
         //UPDATE.

@@ -438,12 +438,12 @@ namespace TileMatch
         }
 
         /// <summary>
-        /// Returns to the constructor state. m_totalBlocksRemoved is not cleared, so the level-up
-        /// count carries into the next game.
+        /// Returns to the constructor state, with the level-up count cleared for the next game.
         /// </summary>
         public void Reset()
         {
             m_updateCounter = 0;
+            m_totalBlocksRemoved = 0;
 
             m_x = 5 * GlobalData.SPRITE_SIZE + GlobalData.HORIZONTAL_OFFSET;
             m_y = 10 * GlobalData.SPRITE_SIZE + GlobalData.VERTICAL_OFFSET;

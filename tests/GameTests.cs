@@ -75,8 +75,11 @@ namespace TileMatch.Tests
             return game;
         }
 
+        // Enter counts on the title once it has been seen released.
         static void EnterGame(Game1 _game)
         {
+            Hold();
+            Step(_game, 1);
             Hold(Keys.Enter);
             StepUntil(_game, GlobalData.GameMode.GM_MAIN_GAME, 30);
             Hold();
@@ -341,6 +344,45 @@ namespace TileMatch.Tests
                 Step(game, 1);
                 Assert.Equal(400 + 4000, player.GetScore());
                 Assert.Equal(9, Get<int>(level, "m_scoreReference"));
+            }
+        }
+
+        [Fact]
+        public void ASettledTopRowTileEndsTheGameAndTheNextGameStartsFresh()
+        {
+            using (Game1 game = StartGame())
+            {
+                Player player = Get<Player>(game, "m_player");
+                Level level = Get<Level>(game, "m_level");
+
+                // Column 0 is full to the top row, and five removed raise the level.
+                string[] rows = new string[GlobalData.s_height];
+                for (int i = 0; i < rows.Length; i++)
+                {
+                    rows[i] = (i % 2) + ".........";
+                }
+                rows[rows.Length - 1] = "1222223434";
+
+                SetBoard(level, rows);
+                Step(game, 1);
+                Assert.Equal(GlobalData.GameMode.GM_GAME_OVER, Mode(game));
+                Assert.Equal(550, player.GetScore());
+                Assert.Equal(2, player.GetLevel());
+
+                Assert.InRange(StepUntil(game, GlobalData.GameMode.GM_MAIN_MENU, 250), 180, 250);
+                EnterGame(game);
+                AssertNewBoard(level);
+                Assert.Equal(0, player.GetScore());
+                Assert.Equal(1, player.GetLevel());
+                Assert.Equal(0, Get<int>(player, "m_totalBlocksRemoved"));
+                Assert.Equal(120, Get<int>(level, "m_updateFrames"));
+                Assert.Equal(0, Get<int>(level, "m_updateCounter"));
+
+                // Enter leaves the game-over screen without waiting.
+                SetBoard(level, rows);
+                Step(game, 1);
+                Hold(Keys.Enter);
+                Assert.InRange(StepUntil(game, GlobalData.GameMode.GM_MAIN_MENU, 30), 1, 30);
             }
         }
 
