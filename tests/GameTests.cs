@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
@@ -101,11 +102,13 @@ namespace TileMatch.Tests
 
             for (int i = 0; i < tiles.Length; i++)
             {
+                char cell = i >= first ? _rows[(i - first) / GlobalData.s_width][(i - first) % GlobalData.s_width] : '.';
+
                 tiles[i].Reinitialise();
 
-                if (i >= first && _rows[(i - first) / GlobalData.s_width][(i - first) % GlobalData.s_width] != '.')
+                if (cell != '.')
                 {
-                    tiles[i].SetTextureReference(_rows[(i - first) / GlobalData.s_width][(i - first) % GlobalData.s_width] - '0');
+                    tiles[i].SetTextureReference(cell - '0');
                 }
             }
 
@@ -115,7 +118,7 @@ namespace TileMatch.Tests
 
         static int FirstFilled(Tile[] _tiles)
         {
-            return System.Array.FindIndex(_tiles, _tile => _tile.GetTextureReference() != -1);
+            return Array.FindIndex(_tiles, _tile => _tile.GetTextureReference() != -1);
         }
 
         // The board that a game starts with: the bottom three rows random colours, the rest empty.
