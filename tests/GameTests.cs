@@ -296,7 +296,7 @@ namespace TileMatch.Tests
                 Assert.Equal(GlobalData.VERTICAL_OFFSET + 10 * GlobalData.SPRITE_SIZE, rested.GetY());
 
                 // Five removed raise the level after this update's count has passed the new interval.
-                tiles = SetBoard(level, "0000012345");
+                SetBoard(level, "0000012345");
                 Set(level, "m_updateCounter", 114);
                 Step(game, 1);
                 Assert.Equal(2, player.GetLevel());
