@@ -428,9 +428,9 @@ namespace TileMatch
         }
         private void CheckForLevelUp( Level _level )
         {
-            // Levels up whenever the running total lands exactly on a multiple of 5. For example,
-            // 3 then 4 gives 7 and no level-up, even though 5 was passed.
-            if ( m_totalBlocksRemoved % 5 == 0 )
+            // Levels up once for each multiple of 5 that the running total reaches or passes. For
+            // example, 3 then 4 gives 7 and one level-up.
+            while ( m_totalBlocksRemoved / 5 >= m_level )
             {
                 m_level++;
                 _level.SpeedUp();

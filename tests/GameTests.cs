@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -392,26 +394,40 @@ namespace TileMatch.Tests
         [Fact]
         public void EachTileTakesTheShapeOfItsSameColourNeighbours()
         {
-            Level level = new Level();
-            SetBoard(level,
-                "0.........",
-                "0.........",
-                "..........",
-                "..........",
-                ".....1....",
-                "....111...",
-                ".....1....",
-                "..........",
-                "..........",
-                "..........",
-                "..........",
-                "..........");
-            MethodInfo shape = typeof(Level).GetMethod("CalculateSurroundingTiles", MEMBERS);
+            using (Game1 game = OpenGame())
+            {
+                Level level = Get<Level>(game, "m_level");
+                Tile[] tiles = SetBoard(level,
+                    "0.........",
+                    "0.........",
+                    "..........",
+                    "..........",
+                    ".....1....",
+                    "....111...",
+                    ".....1....",
+                    "..........",
+                    "..........",
+                    "..........",
+                    "..........",
+                    "..........");
+                MethodInfo shape = typeof(Level).GetMethod("CalculateSurroundingTiles", MEMBERS);
 
-            // 15 draws white_middle, 4 white_down and 2 white_up.
-            Assert.Equal(15, shape.Invoke(level, new object[] { 55 }));
-            Assert.Equal(4, shape.Invoke(level, new object[] { 0 }));
-            Assert.Equal(2, shape.Invoke(level, new object[] { GlobalData.s_width }));
+                // 15 draws white_middle, 4 white_down and 2 white_up.
+                Assert.Equal(15, shape.Invoke(level, new object[] { 55 }));
+                Assert.Equal(4, shape.Invoke(level, new object[] { 0 }));
+                Assert.Equal(2, shape.Invoke(level, new object[] { GlobalData.s_width }));
+
+                // The board drawn as the game draws it: each tile in its colour's own channels.
+                RenderTarget2D target = new RenderTarget2D(game.GraphicsDevice, 600, 400);
+                game.GraphicsDevice.SetRenderTarget(target);
+                GlobalData.s_spriteBatch.Begin();
+                level.Render();
+                GlobalData.s_spriteBatch.End();
+                game.GraphicsDevice.SetRenderTarget(null);
+                Color[] pixels = new Color[600 * 400];
+                target.GetData(pixels);
+                Assert.Equal(Color.Green, pixels[(tiles[55].GetY() + 16) * 600 + tiles[55].GetX() + 16]);
+            }
         }
     }
 }
