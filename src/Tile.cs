@@ -222,27 +222,22 @@ namespace TileMatch
                 }
                 else if ( m_textureReference == 1 )
                 {
-                    tileColour = Color.Green;
                     tileColour = new Color( Color.Green.R / 255.0f, Color.Green.G / 255.0f, Color.Green.B / 255.0f, m_alpha );
                 }
                 else if ( m_textureReference == 2 )
                 {
-                    tileColour = Color.Purple;
                     tileColour = new Color( Color.Purple.R / 255.0f, Color.Purple.G / 255.0f, Color.Purple.B / 255.0f, m_alpha );
                 }
                 else if ( m_textureReference == 3 )
                 {
-                    tileColour = Color.Red;
                     tileColour = new Color( Color.Red.R / 255.0f, Color.Red.G / 255.0f, Color.Red.B / 255.0f, m_alpha );
                 }
                 else if ( m_textureReference == 4 )
                 {
-                    tileColour = Color.White;
                     tileColour = new Color( Color.White.R / 255.0f, Color.White.G / 255.0f, Color.White.B / 255.0f, m_alpha );
                 }
                 else if ( m_textureReference == 5 )
                 {
-                    tileColour = Color.Yellow;
                     tileColour = new Color( Color.Yellow.R / 255.0f, Color.Yellow.G / 255.0f, Color.Yellow.B / 255.0f, m_alpha );
                 }
 
