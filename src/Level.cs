@@ -290,7 +290,7 @@ namespace TileMatch
                 // a 60-frame duration the value goes negative.
                 float alpha = 0.85f - (m_scoreCounter / (float)m_scoreDuration);
 
-                GlobalData.s_spriteBatch.Draw(m_scoreTextures[m_scoreReference], new Vector2((float)m_scoreX, (float)m_scoreY), new Color(1.0f, 1.0f, 1.0f, alpha));
+                GlobalData.s_spriteBatch.Draw(m_scoreTextures[m_scoreReference], new Vector2(m_scoreX, m_scoreY), new Color(1.0f, 1.0f, 1.0f, alpha));
             }
         }
 
