@@ -303,7 +303,7 @@ namespace TileMatch
             }
         }
 
-        //CALCULATE TILES CURRENT POSITION.
+        //CALCULATE SURROUNDING TILES.
         private int CalculateSurroundingTiles(int _tile)
         {
             // Returns a sprite variant from 0 to 15 for the set of same-colour neighbours,
