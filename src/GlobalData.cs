@@ -36,7 +36,8 @@ namespace TileMatch
         // Static variables
         public static int s_width = 10;
         /// <summary>
-        /// Grid dimensions in cells; Player hard-codes a row width of 10, so s_width must stay 10.
+        /// Grid dimensions in cells; Player's start cell and right edge assume a row width of 10,
+        /// so s_width must stay 10.
         /// </summary>
         public static int s_height = 12;
 

@@ -104,8 +104,8 @@ namespace TileMatch
                 /*Keyboard actions*/
                 if ( Keyboard.GetState().IsKeyDown( Keys.Left ) )
                 {
-                    // Blocks moving left past column 0; the % 10 assumes ten columns per row.
-                    if ( m_positionRef % 10 > 0 )
+                    // Blocks moving left past column 0.
+                    if ( m_positionRef % GlobalData.s_width > 0 )
                     {// Check that it's ok to move the cursor to this position
 
                         if ( m_triggerRef == -1 )
@@ -156,7 +156,7 @@ namespace TileMatch
                 if ( Keyboard.GetState().IsKeyDown( Keys.Right ) || GamePad.GetState( PlayerIndex.One ).ThumbSticks.Left.X > 0 )
                 {
                     // Blocks moving right past column 9.
-                    if ( m_positionRef % 10 < 9 )
+                    if ( m_positionRef % GlobalData.s_width < 9 )
                     {// Check that it's ok to move the cursor to this position
 
                         if ( m_triggerRef == -1 )
@@ -206,7 +206,7 @@ namespace TileMatch
                 if ( Keyboard.GetState().IsKeyDown( Keys.Up ) )
                 {
                     // Blocks moving up from the top row, indices 0 to 9.
-                    if ( m_positionRef >= 10 )
+                    if ( m_positionRef >= GlobalData.s_width )
                     {// Check that it's ok to move the cursor to this position
 
                         if ( m_triggerRef == -1 )
@@ -257,7 +257,7 @@ namespace TileMatch
                 {
                     // Blocks moving down from the bottom row; this depends on TOTAL_TILES being
                     // set to the grid size.
-                    if ( m_positionRef < GlobalData.TOTAL_TILES - 10 )
+                    if ( m_positionRef < GlobalData.TOTAL_TILES - GlobalData.s_width )
                     {// Check that it's ok to move the cursor to this position
 
                         if ( m_triggerRef == -1 )
