@@ -218,27 +218,27 @@ namespace TileMatch
                 tileColour = Color.Black;
                 if ( m_textureReference == 0 )
                 {
-                    tileColour = new Color( Color.Blue.R / 255.0f, Color.Blue.G / 255.0f, Color.Blue.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.Blue, m_alpha );
                 }
                 else if ( m_textureReference == 1 )
                 {
-                    tileColour = new Color( Color.Green.R / 255.0f, Color.Green.G / 255.0f, Color.Green.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.Green, m_alpha );
                 }
                 else if ( m_textureReference == 2 )
                 {
-                    tileColour = new Color( Color.Purple.R / 255.0f, Color.Purple.G / 255.0f, Color.Purple.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.Purple, m_alpha );
                 }
                 else if ( m_textureReference == 3 )
                 {
-                    tileColour = new Color( Color.Red.R / 255.0f, Color.Red.G / 255.0f, Color.Red.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.Red, m_alpha );
                 }
                 else if ( m_textureReference == 4 )
                 {
-                    tileColour = new Color( Color.White.R / 255.0f, Color.White.G / 255.0f, Color.White.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.White, m_alpha );
                 }
                 else if ( m_textureReference == 5 )
                 {
-                    tileColour = new Color( Color.Yellow.R / 255.0f, Color.Yellow.G / 255.0f, Color.Yellow.B / 255.0f, m_alpha );
+                    tileColour = new Color( Color.Yellow, m_alpha );
                 }
 
                 // Picks the texture matching the neighbour layout; any value outside 0 to 15 draws
